@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace BELVIREN
@@ -98,5 +100,65 @@ namespace BELVIREN
             // through both copies.
             this.remote = new Dictionary<string, BelvirenDeviceInfoFormat>(source.remote);
         }
+    }
+
+    public partial class Belviren_Config_Application : Form
+    {
+        #region definition
+        Statemachine_ReadNetworkMember statemachine_read = new Statemachine_ReadNetworkMember();
+        #endregion
+
+        #region Init
+        public Belviren_Config_Application()
+        {
+            InitializeComponent();
+        }
+
+        private void Belviren_Config_Application_Load(object sender, EventArgs e)
+        {
+            list_network_interfaces();
+        }
+
+        /// <summary>
+        /// nics prints one interface a line: index MAC IP name description...; the index is what
+        /// plctool's -i takes.
+        /// </summary>
+        void list_network_interfaces()
+        {
+            string exec_result = statemachine_read.ExecuteCommand("nics", "");
+
+            foreach (string line in exec_result.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+
+                combo_network_interface.Items.Add(new Network_interface_info(int.Parse(fields[0]), fields[1], string.Join(" ", fields.Skip(4))));
+            }
+
+            if (combo_network_interface.Items.Count > 0)
+                combo_network_interface.SelectedIndex = 0;
+        }
+
+        private void combo_network_interface_Format(object sender, ListControlConvertEventArgs e)
+        {
+            Network_interface_info info = (Network_interface_info)e.ListItem;
+            e.Value = info.idx + ": " + info.description + " (" + info.mac_address + ")";
+        }
+        #endregion
+
+        #region Log
+        /// <summary>
+        /// Appends a line to the log; callable from any thread.
+        /// </summary>
+        void log_append(string text)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<string>(log_append), text);
+                return;
+            }
+
+            text_log.AppendText(text + Environment.NewLine);
+        }
+        #endregion
     }
 }
