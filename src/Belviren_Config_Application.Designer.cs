@@ -31,6 +31,8 @@ namespace BELVIREN
             this.label_network_interface = new System.Windows.Forms.Label();
             this.combo_network_interface = new System.Windows.Forms.ComboBox();
             this.text_log = new System.Windows.Forms.TextBox();
+            this.button_read = new System.Windows.Forms.Button();
+            this.tree_network = new System.Windows.Forms.TreeView();
             this.SuspendLayout();
             // 
             // label_network_interface
@@ -48,26 +50,46 @@ namespace BELVIREN
             this.combo_network_interface.FormattingEnabled = true;
             this.combo_network_interface.Location = new System.Drawing.Point(80, 12);
             this.combo_network_interface.Name = "combo_network_interface";
-            this.combo_network_interface.Size = new System.Drawing.Size(400, 21);
+            this.combo_network_interface.Size = new System.Drawing.Size(360, 21);
             this.combo_network_interface.TabIndex = 1;
             this.combo_network_interface.Format += new System.Windows.Forms.ListControlConvertEventHandler(this.combo_network_interface_Format);
             // 
+            // button_read
+            // 
+            this.button_read.Location = new System.Drawing.Point(450, 10);
+            this.button_read.Name = "button_read";
+            this.button_read.Size = new System.Drawing.Size(75, 23);
+            this.button_read.TabIndex = 2;
+            this.button_read.Text = "Read";
+            this.button_read.UseVisualStyleBackColor = true;
+            this.button_read.Click += new System.EventHandler(this.button_read_Click);
+            // 
+            // tree_network
+            // 
+            this.tree_network.HideSelection = false;
+            this.tree_network.Location = new System.Drawing.Point(12, 75);
+            this.tree_network.Name = "tree_network";
+            this.tree_network.Size = new System.Drawing.Size(1156, 300);
+            this.tree_network.TabIndex = 3;
+            // 
             // text_log
             // 
-            this.text_log.Location = new System.Drawing.Point(12, 360);
+            this.text_log.Location = new System.Drawing.Point(12, 385);
             this.text_log.Multiline = true;
             this.text_log.Name = "text_log";
             this.text_log.ReadOnly = true;
             this.text_log.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
-            this.text_log.Size = new System.Drawing.Size(760, 190);
-            this.text_log.TabIndex = 2;
+            this.text_log.Size = new System.Drawing.Size(1156, 200);
+            this.text_log.TabIndex = 4;
             // 
             // Belviren_Config_Application
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(784, 562);
+            this.ClientSize = new System.Drawing.Size(1180, 597);
             this.Controls.Add(this.text_log);
+            this.Controls.Add(this.tree_network);
+            this.Controls.Add(this.button_read);
             this.Controls.Add(this.combo_network_interface);
             this.Controls.Add(this.label_network_interface);
             this.Name = "Belviren_Config_Application";
@@ -83,5 +105,7 @@ namespace BELVIREN
         private System.Windows.Forms.Label label_network_interface;
         private System.Windows.Forms.ComboBox combo_network_interface;
         private System.Windows.Forms.TextBox text_log;
+        private System.Windows.Forms.Button button_read;
+        private System.Windows.Forms.TreeView tree_network;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace BELVIREN
@@ -106,12 +107,20 @@ namespace BELVIREN
     {
         #region definition
         Statemachine_ReadNetworkMember statemachine_read = new Statemachine_ReadNetworkMember();
+
+        /* RESULT of the last read, keyed by local MAC */
+        Dictionary<string, BelvirenDeviceInfoFormat> network_info = null;
         #endregion
 
         #region Init
         public Belviren_Config_Application()
         {
             InitializeComponent();
+
+            statemachine_read.onStatemachineBegin += statemachine_begin;
+            statemachine_read.onStatemachineFindDev += statemachine_log_status;
+            statemachine_read.onStatemachineLogStatus += statemachine_log_status;
+            statemachine_read.onStatemachineEnd += statemachine_read_end;
         }
 
         private void Belviren_Config_Application_Load(object sender, EventArgs e)
@@ -142,6 +151,79 @@ namespace BELVIREN
         {
             Network_interface_info info = (Network_interface_info)e.ListItem;
             e.Value = info.idx + ": " + info.description + " (" + info.mac_address + ")";
+        }
+        #endregion
+
+        #region Read
+        private void button_read_Click(object sender, EventArgs e)
+        {
+            Network_interface_info network_interface = (Network_interface_info)combo_network_interface.SelectedItem;
+
+            if (network_interface == null)
+            {
+                log_append("No network interface to read from.");
+                return;
+            }
+
+            Task.Run(() => statemachine_read.statemachine_ReadNetworkMember_run(network_interface.idx));
+        }
+
+        /// <summary>
+        /// The sender is the read tree: a top-level node per local adapter, a child per remote, each
+        /// node keyed by its MAC.
+        /// </summary>
+        void statemachine_read_end(object sender, EventArgs e)
+        {
+            BeginInvoke(new Action(() =>
+            {
+                network_info = (Dictionary<string, BelvirenDeviceInfoFormat>)sender;
+
+                tree_network.BeginUpdate();
+                tree_network.Nodes.Clear();
+
+                foreach (KeyValuePair<string, BelvirenDeviceInfoFormat> local in network_info)
+                {
+                    TreeNode local_node = tree_network.Nodes.Add(local.Key, device_text(local.Key, local.Value));
+
+                    foreach (KeyValuePair<string, BelvirenDeviceInfoFormat> remote in local.Value.remote)
+                    {
+                        local_node.Nodes.Add(remote.Key, device_text(remote.Key, remote.Value));
+                    }
+                }
+
+                tree_network.ExpandAll();
+                tree_network.EndUpdate();
+
+                set_buttons_enabled(true);
+            }));
+        }
+
+        static string device_text(string mac, BelvirenDeviceInfoFormat info)
+        {
+            return mac
+                + "  NMK: " + (string.IsNullOrEmpty(info.NMK_STR) ? info.NMK_HEX : info.NMK_STR)
+                + "  DAK: " + info.DAK_HEX
+                + "  CCo: " + info.CCO_role
+                + "  MDU: " + info.MDU_role
+                + "  FW: " + info.version
+                + "  SNID: " + info.SNID;
+        }
+        #endregion
+
+        #region Statemachine events
+        void statemachine_begin(object sender, EventArgs e)
+        {
+            BeginInvoke(new Action(() => set_buttons_enabled(false)));
+        }
+
+        void statemachine_log_status(object sender, EventArgs e)
+        {
+            log_append((string)sender);
+        }
+
+        void set_buttons_enabled(bool enabled)
+        {
+            button_read.Enabled = enabled;
         }
         #endregion
 
