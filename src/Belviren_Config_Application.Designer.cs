@@ -33,6 +33,15 @@ namespace BELVIREN
             this.text_log = new System.Windows.Forms.TextBox();
             this.button_read = new System.Windows.Forms.Button();
             this.tree_network = new System.Windows.Forms.TreeView();
+            this.label_command = new System.Windows.Forms.Label();
+            this.combo_command = new System.Windows.Forms.ComboBox();
+            this.label_cco_role = new System.Windows.Forms.Label();
+            this.combo_cco_role = new System.Windows.Forms.ComboBox();
+            this.label_wait_time = new System.Windows.Forms.Label();
+            this.combo_wait_time = new System.Windows.Forms.ComboBox();
+            this.label_pass_phrase = new System.Windows.Forms.Label();
+            this.text_pass_phrase = new System.Windows.Forms.TextBox();
+            this.button_write = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // label_network_interface
@@ -82,11 +91,96 @@ namespace BELVIREN
             this.text_log.Size = new System.Drawing.Size(1156, 200);
             this.text_log.TabIndex = 4;
             // 
+            // label_command
+            // 
+            this.label_command.AutoSize = true;
+            this.label_command.Location = new System.Drawing.Point(12, 46);
+            this.label_command.Name = "label_command";
+            this.label_command.TabIndex = 5;
+            this.label_command.Text = "Command";
+            // 
+            // combo_command
+            // 
+            this.combo_command.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.combo_command.FormattingEnabled = true;
+            this.combo_command.Location = new System.Drawing.Point(80, 43);
+            this.combo_command.Name = "combo_command";
+            this.combo_command.Size = new System.Drawing.Size(80, 21);
+            this.combo_command.TabIndex = 6;
+            // 
+            // label_cco_role
+            // 
+            this.label_cco_role.AutoSize = true;
+            this.label_cco_role.Location = new System.Drawing.Point(175, 46);
+            this.label_cco_role.Name = "label_cco_role";
+            this.label_cco_role.TabIndex = 7;
+            this.label_cco_role.Text = "CCo Role";
+            // 
+            // combo_cco_role
+            // 
+            this.combo_cco_role.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.combo_cco_role.FormattingEnabled = true;
+            this.combo_cco_role.Location = new System.Drawing.Point(235, 43);
+            this.combo_cco_role.Name = "combo_cco_role";
+            this.combo_cco_role.Size = new System.Drawing.Size(80, 21);
+            this.combo_cco_role.TabIndex = 8;
+            // 
+            // label_wait_time
+            // 
+            this.label_wait_time.AutoSize = true;
+            this.label_wait_time.Location = new System.Drawing.Point(330, 46);
+            this.label_wait_time.Name = "label_wait_time";
+            this.label_wait_time.TabIndex = 9;
+            this.label_wait_time.Text = "Wait Time";
+            // 
+            // combo_wait_time
+            // 
+            this.combo_wait_time.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.combo_wait_time.FormattingEnabled = true;
+            this.combo_wait_time.Location = new System.Drawing.Point(395, 43);
+            this.combo_wait_time.Name = "combo_wait_time";
+            this.combo_wait_time.Size = new System.Drawing.Size(60, 21);
+            this.combo_wait_time.TabIndex = 10;
+            // 
+            // label_pass_phrase
+            // 
+            this.label_pass_phrase.AutoSize = true;
+            this.label_pass_phrase.Location = new System.Drawing.Point(470, 46);
+            this.label_pass_phrase.Name = "label_pass_phrase";
+            this.label_pass_phrase.TabIndex = 11;
+            this.label_pass_phrase.Text = "Pass Phrase";
+            // 
+            // text_pass_phrase
+            // 
+            this.text_pass_phrase.Location = new System.Drawing.Point(545, 43);
+            this.text_pass_phrase.Name = "text_pass_phrase";
+            this.text_pass_phrase.Size = new System.Drawing.Size(200, 20);
+            this.text_pass_phrase.TabIndex = 12;
+            // 
+            // button_write
+            // 
+            this.button_write.Location = new System.Drawing.Point(760, 41);
+            this.button_write.Name = "button_write";
+            this.button_write.Size = new System.Drawing.Size(75, 23);
+            this.button_write.TabIndex = 13;
+            this.button_write.Text = "Write";
+            this.button_write.UseVisualStyleBackColor = true;
+            this.button_write.Click += new System.EventHandler(this.button_write_Click);
+            // 
             // Belviren_Config_Application
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(1180, 597);
+            this.Controls.Add(this.button_write);
+            this.Controls.Add(this.text_pass_phrase);
+            this.Controls.Add(this.label_pass_phrase);
+            this.Controls.Add(this.combo_wait_time);
+            this.Controls.Add(this.label_wait_time);
+            this.Controls.Add(this.combo_cco_role);
+            this.Controls.Add(this.label_cco_role);
+            this.Controls.Add(this.combo_command);
+            this.Controls.Add(this.label_command);
             this.Controls.Add(this.text_log);
             this.Controls.Add(this.tree_network);
             this.Controls.Add(this.button_read);
@@ -107,5 +201,14 @@ namespace BELVIREN
         private System.Windows.Forms.TextBox text_log;
         private System.Windows.Forms.Button button_read;
         private System.Windows.Forms.TreeView tree_network;
+        private System.Windows.Forms.Label label_command;
+        private System.Windows.Forms.ComboBox combo_command;
+        private System.Windows.Forms.Label label_cco_role;
+        private System.Windows.Forms.ComboBox combo_cco_role;
+        private System.Windows.Forms.Label label_wait_time;
+        private System.Windows.Forms.ComboBox combo_wait_time;
+        private System.Windows.Forms.Label label_pass_phrase;
+        private System.Windows.Forms.TextBox text_pass_phrase;
+        private System.Windows.Forms.Button button_write;
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -107,6 +109,11 @@ namespace BELVIREN
     {
         #region definition
         Statemachine_ReadNetworkMember statemachine_read = new Statemachine_ReadNetworkMember();
+        Statemachine_WriteNetworkMember statemachine_write = new Statemachine_WriteNetworkMember();
+
+        /* Each adapter's write gets the chosen wait time before it is cancelled */
+        CancellationTokenSource write_cancel = null;
+        int write_wait_seconds = 0;
 
         /* RESULT of the last read, keyed by local MAC */
         Dictionary<string, BelvirenDeviceInfoFormat> network_info = null;
@@ -121,6 +128,38 @@ namespace BELVIREN
             statemachine_read.onStatemachineFindDev += statemachine_log_status;
             statemachine_read.onStatemachineLogStatus += statemachine_log_status;
             statemachine_read.onStatemachineEnd += statemachine_read_end;
+
+            statemachine_write.onStatemachineBegin += statemachine_begin;
+            statemachine_write.onStatemachineLogStatus += statemachine_log_status;
+            statemachine_write.onStatemachineWriteBegin += statemachine_write_begin;
+            statemachine_write.onStatemachineWriteFinished += statemachine_write_finished;
+            statemachine_write.onStatemachineEnd += statemachine_write_end;
+
+            fill_combo(combo_command,
+                new ComboBox_key_value("Single", (int)EnumCommandItem.COMMAND_ITEM_SINGLE),
+                new ComboBox_key_value("1-1", (int)EnumCommandItem.COMMAND_ITEM_1_1),
+                new ComboBox_key_value("1-N", (int)EnumCommandItem.COMMAND_ITEM_1_N));
+            fill_combo(combo_cco_role,
+                new ComboBox_key_value("Disable", (int)EnumCcoRoleItem.CCO_ROLE_ITEM_DISABLE),
+                new ComboBox_key_value("Master", (int)EnumCcoRoleItem.CCO_ROLE_ITEM_MASTER),
+                new ComboBox_key_value("Slave", (int)EnumCcoRoleItem.CCO_ROLE_ITEM_SLAVE));
+            fill_combo(combo_wait_time,
+                new ComboBox_key_value("20 s", (int)EnumWaitTimeItem.WAITTIME_ITEM_20),
+                new ComboBox_key_value("30 s", (int)EnumWaitTimeItem.WAITTIME_ITEM_30),
+                new ComboBox_key_value("60 s", (int)EnumWaitTimeItem.WAITTIME_ITEM_60));
+        }
+
+        static void fill_combo(ComboBox combo, params ComboBox_key_value[] items)
+        {
+            combo.DisplayMember = "Key";
+            combo.ValueMember = "Value";
+            combo.Items.AddRange(items);
+            combo.SelectedIndex = 0;
+        }
+
+        static int selected_value(ComboBox combo)
+        {
+            return ((ComboBox_key_value)combo.SelectedItem).Value;
         }
 
         private void Belviren_Config_Application_Load(object sender, EventArgs e)
@@ -210,6 +249,108 @@ namespace BELVIREN
         }
         #endregion
 
+        #region Write
+        /// <summary>
+        /// The selected node picks the adapters: its local adapter is the node itself or its parent.
+        /// The read tree stays as read; the config is a copy.
+        /// </summary>
+        private void button_write_Click(object sender, EventArgs e)
+        {
+            TreeNode selected_node = tree_network.SelectedNode;
+
+            if (network_info == null || selected_node == null)
+            {
+                log_append("Read the network and select an adapter first.");
+                return;
+            }
+
+            TreeNode local_node = selected_node.Parent ?? selected_node;
+            string local_mac = local_node.Name;
+            BelvirenDeviceInfoFormat config = new BelvirenDeviceInfoFormat(network_info[local_mac]);
+
+            switch ((EnumCommandItem)selected_value(combo_command))
+            {
+                case EnumCommandItem.COMMAND_ITEM_SINGLE:
+                    config.remote.Clear();
+                    break;
+                case EnumCommandItem.COMMAND_ITEM_1_1:
+                    if (selected_node == local_node)
+                    {
+                        log_append("1-1: select a remote adapter.");
+                        return;
+                    }
+
+                    BelvirenDeviceInfoFormat selected_remote = config.remote[selected_node.Name];
+                    config.remote.Clear();
+                    config.remote[selected_node.Name] = selected_remote;
+                    break;
+            }
+
+            string local_cco = "Auto", local_mdu = "N/A", remote_cco = "Auto", remote_mdu = "N/A";
+
+            switch ((EnumCcoRoleItem)selected_value(combo_cco_role))
+            {
+                case EnumCcoRoleItem.CCO_ROLE_ITEM_MASTER:
+                    local_cco = "Always"; local_mdu = "Master"; remote_cco = "Never"; remote_mdu = "Slave";
+                    break;
+                case EnumCcoRoleItem.CCO_ROLE_ITEM_SLAVE:
+                    local_cco = "Never"; local_mdu = "Slave"; remote_cco = "Always"; remote_mdu = "Master";
+                    break;
+            }
+
+            config.NMK_STR = text_pass_phrase.Text;
+            config.CCO_role = local_cco;
+            config.MDU_role = local_mdu;
+
+            foreach (string remote_mac in config.remote.Keys.ToList())
+            {
+                BelvirenDeviceInfoFormat remote = new BelvirenDeviceInfoFormat(config.remote[remote_mac]);
+                remote.NMK_STR = text_pass_phrase.Text;
+                remote.CCO_role = remote_cco;
+                remote.MDU_role = remote_mdu;
+                config.remote[remote_mac] = remote;
+            }
+
+            switch ((EnumWaitTimeItem)selected_value(combo_wait_time))
+            {
+                case EnumWaitTimeItem.WAITTIME_ITEM_30:
+                    write_wait_seconds = 30;
+                    break;
+                case EnumWaitTimeItem.WAITTIME_ITEM_60:
+                    write_wait_seconds = 60;
+                    break;
+                default:
+                    write_wait_seconds = 20;
+                    break;
+            }
+
+            write_cancel = new CancellationTokenSource();
+
+            statemachine_write.statemachine_WriteNetworkMember_run(((Network_interface_info)combo_network_interface.SelectedItem).idx, write_cancel.Token, local_mac, config);
+        }
+
+        void statemachine_write_begin(object sender, EventArgs e)
+        {
+            write_cancel.CancelAfter(TimeSpan.FromSeconds(write_wait_seconds));
+        }
+
+        void statemachine_write_finished(object sender, EventArgs e)
+        {
+            BeginInvoke(new Action(() =>
+            {
+                foreach (TreeNode node in tree_network.Nodes.Find((string)sender, true))
+                {
+                    node.ForeColor = Color.Green;
+                }
+            }));
+        }
+
+        void statemachine_write_end(object sender, EventArgs e)
+        {
+            BeginInvoke(new Action(() => set_buttons_enabled(true)));
+        }
+        #endregion
+
         #region Statemachine events
         void statemachine_begin(object sender, EventArgs e)
         {
@@ -224,6 +365,7 @@ namespace BELVIREN
         void set_buttons_enabled(bool enabled)
         {
             button_read.Enabled = enabled;
+            button_write.Enabled = enabled;
         }
         #endregion
 

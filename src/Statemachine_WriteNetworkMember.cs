@@ -106,7 +106,7 @@ namespace BELVIREN
             // "PIB_68_8D_B6_01_02_03.pib".
             string mac_name = mac.Replace(":","_");
 
-            string pib_file_name = pib_dir + "\\PIB_" + (mac_name) + ".pib";
+            string pib_file_name = Path.Combine(pib_dir, "PIB_" + (mac_name) + ".pib");
             String exec_main = "plctool";
             String exec_options = String.Format("-e -i {0} -p {1} {2}", network_interface_idx, pib_file_name, mac);
 
@@ -168,7 +168,7 @@ namespace BELVIREN
 
 
             String pib_filename_mac = mac.Replace(":", "_");
-            String pib_file_name = pib_dir + "\\PIB_" + (pib_filename_mac) + ".pib";
+            String pib_file_name = Path.Combine(pib_dir, "PIB_" + (pib_filename_mac) + ".pib");
             String exec_main = "modpib";
             // Maps the role text to plctool's number, e.g. "Always" becomes "-C 2".
             String exec_options = String.Format("-C {0} {1}", mapping_CCO[config.CCO_role], pib_file_name);

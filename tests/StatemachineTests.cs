@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using static BELVIREN.Tests.Test_support;
 
@@ -7,13 +9,30 @@ namespace BELVIREN.Tests
 {
     public class StatemachineTests
     {
-        static Dictionary<string, BelvirenDeviceInfoFormat> read_network()
+        /// <summary>
+        /// Runs a write on a worker thread, as the form's click does on its own, and waits for the
+        /// end event; returns the log.
+        /// </summary>
+        static List<string> run_write(string local_mac, BelvirenDeviceInfoFormat config, Action<CancellationTokenSource> on_write_begin = null)
         {
-            Dictionary<string, BelvirenDeviceInfoFormat> result = null;
-            Statemachine_ReadNetworkMember reader = new Statemachine_ReadNetworkMember();
-            reader.onStatemachineEnd += (sender, e) => result = (Dictionary<string, BelvirenDeviceInfoFormat>)sender;
-            reader.statemachine_ReadNetworkMember_run(0);
-            return result;
+            List<string> log = new List<string>();
+            ManualResetEventSlim ended = new ManualResetEventSlim();
+            CancellationTokenSource cancel = new CancellationTokenSource();
+            Statemachine_WriteNetworkMember writer = new Statemachine_WriteNetworkMember();
+
+            writer.onStatemachineLogStatus += (sender, e) => { lock (log) log.Add((string)sender); };
+            writer.onStatemachineWriteBegin += (sender, e) => on_write_begin?.Invoke(cancel);
+            writer.onStatemachineEnd += (sender, e) => ended.Set();
+
+            Task.Run(() => writer.statemachine_WriteNetworkMember_run(0, cancel.Token, local_mac, config));
+
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(60)), "no end event");
+            return log;
+        }
+
+        static BelvirenDeviceInfoFormat device_config(string cco_role, string mdu_role)
+        {
+            return new BelvirenDeviceInfoFormat { CCO_role = cco_role, MDU_role = mdu_role, NMK_STR = "Office Net 42" };
         }
 
         [Fact]
@@ -44,6 +63,39 @@ namespace BELVIREN.Tests
             Assert.Equal("E4:0A:8B:5E:34:43:5C:14:6E:B4:84:3F:12:69:EF:23", garage_remote.NMK_HEX);
             Assert.Equal("1.4.0.23", garage_remote.version);
             Assert.Equal("4", garage_remote.SNID);
+        }
+
+        [Fact]
+        public void Writer_changes_no_adapter_when_a_remote_is_not_reached()
+        {
+            string dir = use_devices(
+                "68:8D:B6:00:00:01 local 1.4.0.20 HomePlugAV",
+                "68:8D:B6:00:00:05 remote 1.4.0.20 Garage Net");
+            string[] before = adapters(dir);
+
+            BelvirenDeviceInfoFormat config = device_config("Always", "Master");
+            config.remote["68:8D:B6:00:00:05"] = device_config("Never", "Slave");
+
+            List<string> log = run_write("68:8D:B6:00:00:01", config);
+
+            Assert.Contains("Download Config File: 68:8D:B6:00:00:05 Error", log);
+            Assert.Equal(before, adapters(dir));
+        }
+
+        [Fact]
+        public void Writer_cancelled_during_the_flash_leaves_the_adapter_unchanged()
+        {
+            string dir = use_devices("68:8D:B6:00:00:01 local 1.4.0.20 HomePlugAV");
+            Environment.SetEnvironmentVariable("PLC_FLASH_SECONDS", "4");
+            string[] before = adapters(dir);
+
+            List<string> log = run_write("68:8D:B6:00:00:01", device_config("Always", "Master"), cancel => cancel.CancelAfter(1000));
+
+            // Past the end of the flash that the cancel cut off; the write logs its cancel on its
+            // own task, maybe after the end event.
+            Thread.Sleep(4000);
+            lock (log) Assert.Contains(log, line => line.StartsWith("Config Device Canceled"));
+            Assert.Equal(before, adapters(dir));
         }
     }
 }
