@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -55,20 +54,12 @@ namespace BELVIREN.Tests
             return string.Join(":", Enumerable.Range(0, hex.Length / 2).Select(i => hex.Substring(i * 2, 2)));
         }
 
+        /// <summary>
+        /// Runs a tool the way the program does, through the reader's ExecuteCommand.
+        /// </summary>
         public static string run_tool(string command, string arguments)
         {
-            ProcessStartInfo processStartInfo = new ProcessStartInfo(command, arguments)
-            {
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-
-            using (Process process = Process.Start(processStartInfo))
-            {
-                string result = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return result;
-            }
+            return new Statemachine_ReadNetworkMember().ExecuteCommand(command, arguments);
         }
 
         public static T find<T>(Form form, string name) where T : Control
