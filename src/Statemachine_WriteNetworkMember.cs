@@ -32,6 +32,12 @@ namespace BELVIREN
 
         private string state = null;
 
+        /// <summary>
+        /// Exit code of the last tool run by ExecuteCommand; the edit tools report errors only
+        /// through it and standard error.
+        /// </summary>
+        private int exit_code = 0;
+
         private string pib_dir = null;
         private string local_mac = null;
         private BelvirenDeviceInfoFormat devConfig = null;
@@ -108,7 +114,7 @@ namespace BELVIREN
 
             string pib_file_name = Path.Combine(pib_dir, "PIB_" + (mac_name) + ".pib");
             String exec_main = "plctool";
-            String exec_options = String.Format("-e -i {0} -p {1} {2}", network_interface_idx, pib_file_name, mac);
+            String exec_options = String.Format("-e -i {0} -p {1} {2}", network_interface_idx, QuoteArgument(pib_file_name), mac);
 
             onStatemachineLogStatus?.Invoke("Download Config File: " + mac + " ...", null);
             string exec_result = ExecuteCommand(exec_main, exec_options);
@@ -168,24 +174,35 @@ namespace BELVIREN
 
 
             String pib_filename_mac = mac.Replace(":", "_");
-            String pib_file_name = Path.Combine(pib_dir, "PIB_" + (pib_filename_mac) + ".pib");
+            // Quoted once here, so a program folder with spaces stays one argument in every tool.
+            String pib_file_name = QuoteArgument(Path.Combine(pib_dir, "PIB_" + (pib_filename_mac) + ".pib"));
             String exec_main = "modpib";
             // Maps the role text to plctool's number, e.g. "Always" becomes "-C 2".
             String exec_options = String.Format("-C {0} {1}", mapping_CCO[config.CCO_role], pib_file_name);
             String exec_result = ExecuteCommand(exec_main, exec_options);
+            bool edits_ok = exit_code == 0;
             exec_main = "hpavkey";
             // hpavkey turns the pass phrase into the hex key; it is quoted so a phrase with spaces
             // or quotes stays one argument.
             exec_options = "-M " + QuoteArgument(config.NMK_STR);
-            String NMK_HEX = ExecuteCommand(exec_main, exec_options);
+            // The key is trimmed of the newline that hpavkey prints after it.
+            String NMK_HEX = ExecuteCommand(exec_main, exec_options).Trim();
+            edits_ok &= exit_code == 0;
             exec_main = "modpib";
-            // The raw hpavkey output is placed into the command line as is, including any trailing
-            // newline.
             exec_options = "-N " + NMK_HEX + " " + pib_file_name;
             exec_result = ExecuteCommand(exec_main, exec_options);
+            edits_ok &= exit_code == 0;
             exec_main = "setpib";
             exec_options = "-v " + pib_file_name + " 100 " + mapping_MDU[config.MDU_role];
             exec_result = ExecuteCommand(exec_main, exec_options);
+            edits_ok &= exit_code == 0;
+
+            // A failed edit leaves the file unchanged or half changed, so it is not written.
+            if (!edits_ok)
+            {
+                onStatemachineLogStatus?.Invoke("Config Device Error, MAC: " + mac, null);
+                return false;
+            }
 
 
             /* Write PIB */
@@ -234,18 +251,38 @@ namespace BELVIREN
 
             // Remotes are written before the local adapter, presumably because the remotes are
             // reached through the local one.
-            foreach(string remote_mac in remote_macs) {
-                if (!await write_device_config(remote_mac, devConfig.remote[remote_mac])) {
-                    state = Aaction_state_machine_status_failed;
-                    return;
+            try
+            {
+                foreach(string remote_mac in remote_macs) {
+                    if (!await write_device_config(remote_mac, devConfig.remote[remote_mac])) {
+                        state = Aaction_state_machine_status_failed;
+                        return;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                // A missing tool or an unmapped role ends the write as failed; escaping this
+                // async void would end the process and leave the loop waiting.
+                onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
+                state = Aaction_state_machine_status_failed;
+                return;
             }
 
             state = Aaction_state_machine_status_ok;
         }
         private async void state_write_network_local(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
-            if(!await write_device_config(local_mac, devConfig))
+            try
             {
+                if(!await write_device_config(local_mac, devConfig))
+                {
+                    state = Aaction_state_machine_status_failed;
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
                 state = Aaction_state_machine_status_failed;
                 return;
             }
@@ -389,8 +426,8 @@ namespace BELVIREN
         }
 
         /// <summary>
-        /// Blocks until the tool closes its output; only standard output is captured, so text the
-        /// tool prints only to standard error is not seen by the "error" checks.
+        /// Blocks until the tool exits; only standard output is captured, so text the tool prints
+        /// only to standard error is not seen by the "error" checks. The exit code goes to exit_code.
         /// </summary>
         public string ExecuteCommand(string command, string arguments)
         {
@@ -415,6 +452,8 @@ namespace BELVIREN
                 using (StreamReader reader = process.StandardOutput)
                 {
                     string result = reader.ReadToEnd();
+                    process.WaitForExit();
+                    exit_code = process.ExitCode;
                     return result;
                 }
             }
@@ -453,7 +492,9 @@ namespace BELVIREN
                 { 
                     if (token.IsCancellationRequested)
                     {
-                        process.Kill();
+                        // The tool may have exited on its own while its output was still being read.
+                        if (!process.HasExited)
+                            process.Kill();
                         return "Cancel";
                     }
 

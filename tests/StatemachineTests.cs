@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -79,6 +81,39 @@ namespace BELVIREN.Tests
             List<string> log = run_write("68:8D:B6:00:00:01", config);
 
             Assert.Contains("Download Config File: 68:8D:B6:00:00:05 Error", log);
+            Assert.Equal(before, adapters(dir));
+        }
+
+        [Fact]
+        public void Writer_writes_no_adapter_when_an_edit_tool_fails()
+        {
+            string dir = use_devices("68:8D:B6:00:00:01 local 1.4.0.20 HomePlugAV");
+            string[] before = adapters(dir);
+
+            // hpavkey takes a phrase that starts with a dash for options, and fails.
+            BelvirenDeviceInfoFormat config = device_config("Always", "Master");
+            config.NMK_STR = "-Office Net 42";
+
+            Assert.Contains("Config Device Error, MAC: 68:8D:B6:00:00:01", run_write("68:8D:B6:00:00:01", config));
+            Assert.Equal(before, adapters(dir));
+
+            // modpib missing: the path's system folder is swapped for one with all its tools but modpib.
+            string bin = Path.Combine(dir, "bin");
+            run_tool("sh", "-c \"mkdir " + bin + " && ln -s /usr/bin/* " + bin + " && rm " + bin + "/modpib\"");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            List<string> log;
+
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", string.Join(":", path.Split(':').Select(folder => folder == "/usr/bin" || folder == "/bin" ? bin : folder)));
+                log = run_write("68:8D:B6:00:00:01", device_config("Always", "Master"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            Assert.Contains(log, line => line.StartsWith("Config Device Error: "));
             Assert.Equal(before, adapters(dir));
         }
 
