@@ -154,7 +154,7 @@ namespace BELVIREN
         }
         #endregion
         #region STATE
-        private void read_network_local(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
+        private void read_network_local(string next_state_ok, string next_state_failed) {
 
             /* Net work */
             String exec_main = "plctool";
@@ -171,10 +171,10 @@ namespace BELVIREN
                 onStatemachineFindDev?.Invoke("Find Local Device: " + dev_mac, null);
             }
 
-            state = Aaction_state_machine_status_ok;
+            state = next_state_ok;
         }
 
-        private void read_network_remote(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
+        private void read_network_remote(string next_state_ok, string next_state_failed) {
 
             // Only top-level adapters are queried, so the tree is at most two levels deep.
             foreach (string net_mac in networkInfo.Keys.ToList()) {
@@ -196,7 +196,7 @@ namespace BELVIREN
                 }
             }
 
-            state = Aaction_state_machine_status_ok;
+            state = next_state_ok;
         }
         #endregion
         #region Statemachine

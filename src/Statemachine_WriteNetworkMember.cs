@@ -135,7 +135,7 @@ namespace BELVIREN
         /// The local adapter is read first; if it fails no remote is tried, and the first failing
         /// remote stops the rest.
         /// </summary>
-        private void state_download_device_PIB(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
+        private void state_download_device_PIB(string next_state_ok, string next_state_failed) {
             bool ret = false;
             bool all_devices_successed = true;
 
@@ -156,7 +156,7 @@ namespace BELVIREN
                     ret = true;
             }
 
-            state = ret ? Aaction_state_machine_status_ok : Aaction_state_machine_status_failed;
+            state = ret ? next_state_ok : next_state_failed;
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace BELVIREN
         /// async void, so the caller cannot await it; completion is seen only through the state
         /// field changing.
         /// </summary>
-        private async void state_write_network_remote(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
+        private async void state_write_network_remote(string next_state_ok, string next_state_failed) {
             
             List<string> remote_macs = devConfig.remote.Keys.ToList();
 
@@ -255,7 +255,7 @@ namespace BELVIREN
             {
                 foreach(string remote_mac in remote_macs) {
                     if (!await write_device_config(remote_mac, devConfig.remote[remote_mac])) {
-                        state = Aaction_state_machine_status_failed;
+                        state = next_state_failed;
                         return;
                     }
                 }
@@ -265,29 +265,29 @@ namespace BELVIREN
                 // A missing tool or an unmapped role ends the write as failed; escaping this
                 // async void would end the process and leave the loop waiting.
                 onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
-                state = Aaction_state_machine_status_failed;
+                state = next_state_failed;
                 return;
             }
 
-            state = Aaction_state_machine_status_ok;
+            state = next_state_ok;
         }
-        private async void state_write_network_local(string Aaction_state_machine_status_ok, string Aaction_state_machine_status_failed) {
+        private async void state_write_network_local(string next_state_ok, string next_state_failed) {
             try
             {
                 if(!await write_device_config(local_mac, devConfig))
                 {
-                    state = Aaction_state_machine_status_failed;
+                    state = next_state_failed;
                     return;
                 }
             }
             catch (Exception ex)
             {
                 onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
-                state = Aaction_state_machine_status_failed;
+                state = next_state_failed;
                 return;
             }
 
-            state = Aaction_state_machine_status_ok;
+            state = next_state_ok;
         }
         /// <summary>
         /// Just yields for a second so the polling loop does not spin while a background write
