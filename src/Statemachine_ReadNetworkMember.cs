@@ -106,9 +106,8 @@ namespace BELVIREN
         }
         private void analysis_dev_callback(string key, string value) {
 
-            // Only the first 8 characters are checked for the 68:8D:B6 prefix; a value shorter
-            // than 8 throws.
-            if (value.Substring(0, 8).IndexOf(CALTETO_MAC_PREFIX) == -1)
+            // Only the value's start is checked for the 68:8D:B6 prefix; a shorter value throws.
+            if (value.Substring(0, CALTETO_MAC_PREFIX.Length).IndexOf(CALTETO_MAC_PREFIX) == -1)
             {
                 // Found But not CALTETO Device
                 onStatemachineLogStatus?.Invoke("Found " + value + ", not CALTETO Device.", null);
