@@ -59,7 +59,7 @@ namespace BELVIREN
                 // throws.
                 int end_new_line_idx = source.IndexOf('\n', start_new_line_idx);
 
-                int value_start_idx = (start_new_line_idx) + key.Length + idx_after_key;
+                int value_start_idx = start_new_line_idx + key.Length + idx_after_key;
                 int value_length = end_new_line_idx - value_start_idx - /* Remove */1;
 
                 String value = source.Substring(value_start_idx,  value_length);
@@ -274,8 +274,7 @@ namespace BELVIREN
                 process.Start();
                 using (StreamReader reader = process.StandardOutput)
                 {
-                    string result = reader.ReadToEnd();
-                    return result;
+                    return reader.ReadToEnd();
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace BELVIREN
             // "PIB_68_8D_B6_01_02_03.pib".
             string mac_name = mac.Replace(":","_");
 
-            string pib_file_name = Path.Combine(pib_dir, "PIB_" + (mac_name) + ".pib");
+            string pib_file_name = Path.Combine(pib_dir, "PIB_" + mac_name + ".pib");
             String exec_main = "plctool";
             String exec_options = String.Format("-e -i {0} -p {1} {2}", network_interface_idx, QuoteArgument(pib_file_name), mac);
 
@@ -175,7 +175,7 @@ namespace BELVIREN
 
             String pib_filename_mac = mac.Replace(":", "_");
             // Quoted once here, so a program folder with spaces stays one argument in every tool.
-            String pib_file_name = QuoteArgument(Path.Combine(pib_dir, "PIB_" + (pib_filename_mac) + ".pib"));
+            String pib_file_name = QuoteArgument(Path.Combine(pib_dir, "PIB_" + pib_filename_mac + ".pib"));
             String exec_main = "modpib";
             // Maps the role text to plctool's number, e.g. "Always" becomes "-C 2".
             String exec_options = String.Format("-C {0} {1}", mapping_CCO[config.CCO_role], pib_file_name);
@@ -295,7 +295,6 @@ namespace BELVIREN
         /// </summary>
         private async Task state_write_network_wait() {
             await Task.Delay(1000);
-            return;
         }
         #endregion
 
@@ -330,7 +329,7 @@ namespace BELVIREN
                         // pass cannot start a second remote write.
                         state = STATE_WRITE_NETWORKMEMBER_REMOTE_WAITING;
 
-                        Task task_remote = Task.Run(() => state_write_network_remote(STATE_WRITE_NETWORKMEMBER_LOCAL, STATE_WRITE_NETWORKMEMBER_END));
+                        _ = Task.Run(() => state_write_network_remote(STATE_WRITE_NETWORKMEMBER_LOCAL, STATE_WRITE_NETWORKMEMBER_END));
                     break;
                 case STATE_WRITE_NETWORKMEMBER_REMOTE_WAITING:
                     await state_write_network_wait();
@@ -340,7 +339,7 @@ namespace BELVIREN
                         // task later sets END either way.
                         state = STATE_WRITE_NETWORKMEMBER_REMOTE_WAITING; // 保護 狀態控制
 
-                        Task task_local = Task.Run(() => state_write_network_local(STATE_WRITE_NETWORKMEMBER_END, STATE_WRITE_NETWORKMEMBER_END));
+                        _ = Task.Run(() => state_write_network_local(STATE_WRITE_NETWORKMEMBER_END, STATE_WRITE_NETWORKMEMBER_END));
                     break;
                 case STATE_WRITE_NETWORKMEMBER_LOCAL_WAITING:
                     await state_write_network_wait();
@@ -482,9 +481,7 @@ namespace BELVIREN
                 {
                     using (StreamReader reader = process.StandardOutput)
                     {
-                        string result = reader.ReadToEnd();
-
-                        return result;
+                        return reader.ReadToEnd();
                     }
                 });
 
