@@ -242,6 +242,23 @@ namespace BELVIREN
         }
 
         /// <summary>
+        /// A missing tool or an unmapped role counts as a failed write; escaping the async void
+        /// states would end the process and leave the loop waiting.
+        /// </summary>
+        private async Task<bool> try_write_device_config(string mac, BelvirenDeviceInfoFormat config)
+        {
+            try
+            {
+                return await write_device_config(mac, config);
+            }
+            catch (Exception ex)
+            {
+                onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// async void, so the caller cannot await it; completion is seen only through the state
         /// field changing.
         /// </summary>
@@ -251,38 +268,18 @@ namespace BELVIREN
 
             // Remotes are written before the local adapter, presumably because the remotes are
             // reached through the local one.
-            try
-            {
-                foreach(string remote_mac in remote_macs) {
-                    if (!await write_device_config(remote_mac, devConfig.remote[remote_mac])) {
-                        state = next_state_failed;
-                        return;
-                    }
+            foreach(string remote_mac in remote_macs) {
+                if (!await try_write_device_config(remote_mac, devConfig.remote[remote_mac])) {
+                    state = next_state_failed;
+                    return;
                 }
-            }
-            catch (Exception ex)
-            {
-                // A missing tool or an unmapped role ends the write as failed; escaping this
-                // async void would end the process and leave the loop waiting.
-                onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
-                state = next_state_failed;
-                return;
             }
 
             state = next_state_ok;
         }
         private async void state_write_network_local(string next_state_ok, string next_state_failed) {
-            try
+            if(!await try_write_device_config(local_mac, devConfig))
             {
-                if(!await write_device_config(local_mac, devConfig))
-                {
-                    state = next_state_failed;
-                    return;
-                }
-            }
-            catch (Exception ex)
-            {
-                onStatemachineLogStatus?.Invoke("Config Device Error: " + ex.Message, null);
                 state = next_state_failed;
                 return;
             }
