@@ -179,7 +179,7 @@ namespace BELVIREN
             String exec_main = "modpib";
             // Maps the role text to plctool's number, e.g. "Always" becomes "-C 2".
             String exec_options = String.Format("-C {0} {1}", mapping_CCO[config.CCO_role], pib_file_name);
-            String exec_result = ExecuteCommand(exec_main, exec_options);
+            ExecuteCommand(exec_main, exec_options);
             bool edits_ok = exit_code == 0;
             exec_main = "hpavkey";
             // hpavkey turns the pass phrase into the hex key; it is quoted so a phrase with spaces
@@ -190,11 +190,11 @@ namespace BELVIREN
             edits_ok &= exit_code == 0;
             exec_main = "modpib";
             exec_options = "-N " + NMK_HEX + " " + pib_file_name;
-            exec_result = ExecuteCommand(exec_main, exec_options);
+            ExecuteCommand(exec_main, exec_options);
             edits_ok &= exit_code == 0;
             exec_main = "setpib";
             exec_options = "-v " + pib_file_name + " 100 " + mapping_MDU[config.MDU_role];
-            exec_result = ExecuteCommand(exec_main, exec_options);
+            ExecuteCommand(exec_main, exec_options);
             edits_ok &= exit_code == 0;
 
             // A failed edit leaves the file unchanged or half changed, so it is not written.
@@ -209,7 +209,7 @@ namespace BELVIREN
             exec_main = "plctool";
             exec_options = String.Format("-e -i {0} -P {1} {2}", network_interface_idx, pib_file_name, mac);
             // Only this write can be cancelled; the edits before it run to completion.
-            exec_result = await ExecuteCommand_cancel(exec_main, exec_options, cancelLoopingToken);
+            String exec_result = await ExecuteCommand_cancel(exec_main, exec_options, cancelLoopingToken);
             
             Console.WriteLine("WRITE PIB: " + exec_result);
             
